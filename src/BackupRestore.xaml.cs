@@ -113,7 +113,7 @@ namespace UltrasoundFlashcards
             // Setting DialogResult closes the dialog before listeners of Done are told that the
             // backup finished.
             DialogResult = true;
-            OnDone(new BackupRestoreArgs(BackupRestoreMessage.Backup, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreMessage.Backup, e.Result == null));
         }
 
         void backupWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -121,8 +121,8 @@ namespace UltrasoundFlashcards
             var bwAsync = (BackgroundWorker)sender;
             int count = 0;
             // On the background thread, failures are not thrown but stored as the result; the
-            // completed handler on the UI thread shows the message and still closes the dialog and
-            // raises Done with success set to true.
+            // completed handler on the UI thread shows the message, still closes the dialog and
+            // raises Done with success set to false.
             e.Result = null;
             try
             {
@@ -201,7 +201,7 @@ namespace UltrasoundFlashcards
             if (e.Result != null)
                 MessageBox.Show(((Exception)e.Result).Message);
             DialogResult = true;
-            OnDone(new BackupRestoreArgs(BackupRestoreMessage.Restore, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreMessage.Restore, e.Result == null));
         }
 
         void restoreWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -287,7 +287,7 @@ namespace UltrasoundFlashcards
             if (e.Result != null)
                 MessageBox.Show(((Exception)e.Result).Message);
             DialogResult = true;
-            OnDone(new BackupRestoreArgs(BackupRestoreMessage.Delete, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreMessage.Delete, e.Result == null));
         }
 
         void deleteWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -361,7 +361,7 @@ namespace UltrasoundFlashcards
             if (e.Result != null)
                 MessageBox.Show(((Exception)e.Result).Message);
             DialogResult = true;
-            OnDone(new BackupRestoreArgs(BackupRestoreMessage.ImportIsolated, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreMessage.ImportIsolated, e.Result == null));
         }
 
         void importIsolatedWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -436,7 +436,7 @@ namespace UltrasoundFlashcards
             if (e.Result != null)
                 MessageBox.Show(((Exception)e.Result).Message);
             DialogResult = true;
-            OnDone(new BackupRestoreArgs(BackupRestoreMessage.ExportIsolated, true));
+            OnDone(new BackupRestoreArgs(BackupRestoreMessage.ExportIsolated, e.Result == null));
         }
 
         void exportIsolatedWorker_DoWork(object sender, DoWorkEventArgs e)

@@ -14,12 +14,17 @@ namespace UltrasoundFlashcards {
         private ObservableCollection<Card> cards;
         private CardGroup cardGroup;
 
+        public CardSet(XElement storageElement, CardGroup cardGroup) : base(storageElement) {
+            CardGroup = cardGroup;
+            PropertyChanged += OnPropertyChanged;
+        }
+
         /// <summary>
         /// When IsDirty changes, keeps the set's membership in ModifiedItemsContainer in step and
         /// marks the group dirty; clearing it also clears every loaded card.
         /// </summary>
         private void OnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
-            if (e.PropertyName == "ItemName") {
+            if (e.PropertyName == "IsDirty") {
                 if (IsDirty) {
                     if (!ModifiedItemsContainer.Items.Contains(this)) {
                         ModifiedItemsContainer.Items.Add(this);

@@ -72,6 +72,7 @@ namespace UltrasoundFlashcards {
                 return;
             }
             _popup = new Popup();
+            Application.Current.Host.Content.Resized += new System.EventHandler(OnApplicationWindowSizeChanged);
 
             // The window grid fills the whole host so the fade canvas underneath can catch clicks
             // anywhere outside the content.

@@ -24,6 +24,13 @@ namespace UltrasoundFlashcards
             set { cardSet = value; }
         }
 
+        public LicenseCode()
+        {
+            InitializeComponent();
+            random = new Random();
+            requestState = new RequestState();
+        }
+
         public bool isValidLicense()
         {
             System.Windows.Analytics analytics = new System.Windows.Analytics();

@@ -25,6 +25,15 @@ namespace UltrasoundFlashcards {
         }
 
         /// <summary>
+        /// Shows the element made for the source, and closes its stream once the player is unloaded.
+        /// </summary>
+        public MediaPlayer(object source) {
+            this.source = source;
+            Content = CreateContent(source);
+            Unloaded += OnUnloaded;
+        }
+
+        /// <summary>
         /// Disposes the local file stream and drops it from OpenStreams, keeping the shared list in
         /// step with the streams still open.
         /// </summary>
@@ -48,9 +57,8 @@ namespace UltrasoundFlashcards {
         /// </summary>
         private static bool TryGetVideoServiceUri(System.Uri uri, out System.Uri serviceUri) {
             if (uri.Host.Contains("vimeo.com")) {
-                // Only the http form matches, so an https Vimeo address falls through to the false
-                // result.
-                var regex = new System.Text.RegularExpressions.Regex("http://vimeo.com/(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                // The http and https forms both match.
+                var regex = new System.Text.RegularExpressions.Regex("https?://vimeo.com/(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 var matches = regex.Matches(uri.ToString());
                 if (matches.Count > 0) {
                     if (matches[0].Groups.Count > 0) {

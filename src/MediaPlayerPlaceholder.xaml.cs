@@ -9,6 +9,10 @@ namespace UltrasoundFlashcards {
         /// </summary>
         private object source;
 
+        public MediaPlayerPlaceholder() {
+            InitializeComponent();
+        }
+
         public object Source {
             get {
                 return source;

@@ -76,6 +76,25 @@ namespace UltrasoundFlashcards
         private GotoCardDialog gotoDlg;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public PlayControl()
+        {
+            cards = new List<Card>();
+            progBarTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 1) };
+            progBarTimer.Tick += progBarTimer_Tick;
+            gotoDlg = new GotoCardDialog();
+            InitializeComponent();
+            this.KeyDown += HandleHotkey;
+            Settings.Instance.PropertyChanged += Settings_PropertyChanged;
+
+            // Normal mode grades Correct or Incorrect within the chosen filter; spaced mode grades on
+            // the spaced schedule and can review the cards missed today.
+            bool normal = Settings.Instance.PlayMode;
+            spNormalButtons.Visibility = spNormalViewSelection.Visibility = normal ? Visibility.Visible : Visibility.Collapsed;
+            spSpacedButtons.Visibility = spReview.Visibility = ReviewMissedCheckBox.Visibility = normal ? Visibility.Collapsed : Visibility.Visible;
+            TxtAdvanceDelay.Text = Settings.Instance.AdvanceDelay.ToString();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void InitializeComponent()
         {
             if (!this.initialized)
@@ -204,8 +223,6 @@ namespace UltrasoundFlashcards
             advanceTimer.Tick += advanceTimer_Tick;
             advanceTimer.Start();
             ProgressBarClock.Value = 0;
-            // progBarTimer is never created in this class, only started and stopped;
-            // ShowAdvanceArc and HideAdvanceArc assume it was already set up.
             progBarTimer.Start();
         }
 
@@ -722,6 +739,20 @@ namespace UltrasoundFlashcards
             }
         }
 
+        // Leaving the box, as Enter does, sets the delay to the whole seconds typed; other text is put
+        // back to the delay in force.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void TxtAdvanceDelay_LostFocus(object sender, RoutedEventArgs e)
+        {
+            int delay;
+            if (Int32.TryParse(TxtAdvanceDelay.Text, out delay))
+            {
+                Settings.Instance.AdvanceDelay = delay;
+                Settings.Instance.Save();
+            }
+            TxtAdvanceDelay.Text = Settings.Instance.AdvanceDelay.ToString();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StoryboardFlipFromMiddle_Completed(object sender, EventArgs e)
         {
@@ -1043,9 +1074,9 @@ namespace UltrasoundFlashcards
 
                 case 4:             // Good
                 case 5:             // Excellent
-                    // Good and Excellent both update EF as rating 4, so EF never rises here; only
-                    // the interval rule below tells them apart.
-                    card.EF = UpdateEF(card.EF, 4);
+                    // Good and Excellent update EF with their own grade: Good leaves it as it is,
+                    // Excellent raises it.
+                    card.EF = UpdateEF(card.EF, newStatus);
                     switch (card.Iteration)
                     {
                         case 1:
@@ -1062,11 +1093,9 @@ namespace UltrasoundFlashcards
                                 card.IV = 4;
                             break;
                         default:
-                            // The grade (4 or 5) is multiplied by EF here, not the previous
-                            // interval, so from the third pass on the interval depends only on EF
-                            // and the grade. Example: EF 2.5 with grade 4 gives 10.0, which stays
-                            // 10 days.
-                            card.IV = UpdateIV(card.EF, newStatus);
+                            // From the third pass on the previous interval is multiplied by EF.
+                            // Example: EF 2.5 with an interval of 4 gives 10.0, which stays 10 days.
+                            card.IV = UpdateIV(card.EF, card.IV);
                             break;
                     }
                     card.Iteration = card.Iteration + 1;            // Iteration count
@@ -1094,8 +1123,8 @@ namespace UltrasoundFlashcards
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int UpdateIV(double oldEF, int iv)
         {
-            // Rounds any fractional product up. Example: EF 2.36 with grade 5 gives 11.8, which
-            // becomes 12.
+            // Rounds any fractional product up. Example: EF 2.36 with an interval of 5 gives 11.8,
+            // which becomes 12.
             Double product = oldEF * iv;
             if ((product % 1) != 0)
                 return ((int)product + 1);
@@ -1162,7 +1191,7 @@ namespace UltrasoundFlashcards
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void GotoCardButton_Click(object sender, RoutedEventArgs e)
         {
-            // gotoDlg is reused for every open and is never created in this class.
+            // gotoDlg, created with the control, is reused for every open.
             gotoDlg.Closed += new EventHandler(this.gotoDlg_Closed);
             gotoDlg.Show();
         }

@@ -10,6 +10,12 @@ namespace UltrasoundFlashcards {
         // The text box to manage.
         private RichTextBox _richTextBox;
 
+        // Constructs a controller for the specified rich text box.
+        public RTBController(RichTextBox richTextBox) {
+            _richTextBox = richTextBox;
+            InitializeEvents();
+        }
+
         // Initializes event handlers.
         private void InitializeEvents() {
             // Both handlers must be attached for the controller to replace the box's default mouse

@@ -1,0 +1,14 @@
+namespace UltrasoundFlashcards
+{
+    /// <summary>
+    /// The operations of the BackupRestore dialog.
+    /// </summary>
+    public enum BackupRestoreMessage
+    {
+        Backup,
+        Restore,
+        Delete,
+        ImportIsolated,
+        ExportIsolated,
+    }
+}

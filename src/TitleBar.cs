@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace UltrasoundFlashcards
+{
+    /// <summary>
+    /// The test page's title bar.
+    /// </summary>
+    public class TitleBar : UserControl
+    {
+    }
+}
