@@ -116,17 +116,12 @@ namespace System.Windows.Controls
         public object Content
         {
             get { return content; }
-            set
-            {
-                Release(content);
-                content = value;
-                Adopt(value);
-            }
+            set { content = Replace(content, value); }
         }
 
         internal override IEnumerable<UIElement> LogicalChildren
         {
-            get { return Enumerable.OfType<UIElement>(new[] { content }); }
+            get { return Single(content); }
         }
     }
 
@@ -138,17 +133,12 @@ namespace System.Windows.Controls
         public UIElement Content
         {
             get { return content; }
-            set
-            {
-                Release(content);
-                content = value;
-                Adopt(value);
-            }
+            set { content = Replace(content, value); }
         }
 
         internal override IEnumerable<UIElement> LogicalChildren
         {
-            get { return Enumerable.OfType<UIElement>(new[] { content }); }
+            get { return Single(content); }
         }
     }
 
@@ -225,17 +215,12 @@ namespace System.Windows.Controls
         public UIElement Child
         {
             get { return child; }
-            set
-            {
-                Release(child);
-                child = value;
-                Adopt(value);
-            }
+            set { child = Replace(child, value); }
         }
 
         internal override IEnumerable<UIElement> LogicalChildren
         {
-            get { return Enumerable.OfType<UIElement>(new[] { child }); }
+            get { return Single(child); }
         }
     }
 

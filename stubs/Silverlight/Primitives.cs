@@ -110,7 +110,7 @@ namespace System.Windows.Controls.Primitives
 
         internal override IEnumerable<UIElement> LogicalChildren
         {
-            get { return Enumerable.OfType<UIElement>(new[] { Child }); }
+            get { return Single(Child); }
         }
     }
 }

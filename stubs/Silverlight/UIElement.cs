@@ -149,6 +149,19 @@ namespace System.Windows
                 child.SetLoaded(loaded);
         }
 
+        // Puts a single child in the place of the old one and returns it.
+        internal T Replace<T>(T old, T child)
+        {
+            Release(old);
+            Adopt(child);
+            return child;
+        }
+
+        internal static IEnumerable<UIElement> Single(object child)
+        {
+            return Enumerable.OfType<UIElement>(new[] { child });
+        }
+
         internal void Adopt(object child)
         {
             var element = child as UIElement;
