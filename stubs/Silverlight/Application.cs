@@ -1,11 +1,9 @@
 // Stand-in for Silverlight 5's application model (System.Windows): the application object, its out-of-
 // browser window, its install and update state, message boxes and the clipboard. Where the host would
 // draw a message box it writes one line on standard output, and the box answers OK.
-using System;
 using System.Collections.ObjectModel;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Xml.Linq;

@@ -1,7 +1,5 @@
 // Stand-in for Silverlight 5's controls (System.Windows.Controls) and the SDK's ChildWindow: plain
 // holders of their values, children and items that raise their events; nothing is drawn.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -99,8 +97,6 @@ namespace System.Windows.Controls
         }
 
         public bool IsEnabled { get; set; }
-        public Brush Background { get; set; }
-        public double FontSize { get; set; }
 
         public bool Focus()
         {

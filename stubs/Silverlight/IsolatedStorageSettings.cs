@@ -1,7 +1,6 @@
 // Stand-in for Silverlight 5's IsolatedStorageSettings: the application's settings dictionary, which
 // Save() writes into the application's isolated store (.NET's own IsolatedStorageFile) and which each
 // start of an application reads back.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

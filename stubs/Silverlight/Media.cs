@@ -1,6 +1,5 @@
 // Stand-in for Silverlight 5's media types (System.Windows.Media, .Animation, .Imaging, .Shapes): brushes,
 // colours, projections and images hold their values; nothing is drawn, decoded or animated.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -89,7 +89,7 @@ namespace Silverlight
             WaitIdle();
         }
 
-        public static void WaitIdle()
+        private static void WaitIdle()
         {
             while (Volatile.Read(ref pending) > 0)
                 Thread.Sleep(1);

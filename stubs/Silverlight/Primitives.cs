@@ -1,9 +1,6 @@
 // Stand-in for Silverlight 5's control primitives (System.Windows.Controls.Primitives): buttons, ranges,
 // selectors and popups keep their state and raise their events; nothing is drawn.
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Controls;
 
 namespace System.Windows.Controls.Primitives
 {

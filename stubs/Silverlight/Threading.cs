@@ -1,6 +1,5 @@
 // Stand-in for Silverlight 5's dispatcher and dispatcher timer (System.Windows.Threading) and its input
 // events (System.Windows.Input): work and ticks run on the host's one UI thread.
-using System;
 using System.Threading;
 using Silverlight;
 

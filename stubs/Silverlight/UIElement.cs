@@ -1,6 +1,5 @@
 // Stand-in for Silverlight 5's element tree (System.Windows): elements keep their values, children and
 // content, and raise their events; nothing is drawn, measured or laid out.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
@@ -214,11 +213,6 @@ namespace System.Windows
         public VerticalAlignment VerticalAlignment { get; set; }
         public object DataContext { get; set; }
         public object Tag { get; set; }
-
-        public DependencyObject Parent
-        {
-            get { return parent; }
-        }
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;

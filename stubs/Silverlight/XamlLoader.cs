@@ -2,7 +2,6 @@
 // a .xaml into its component, sets attribute values converted to each property's type, fills content,
 // children and items, keeps x:Name'd resources, hooks event attributes to the component's methods, and
 // registers names for FindName.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
