@@ -81,7 +81,6 @@ namespace System.Windows.Controls.Primitives
     /// <summary>
     /// Shows its child over the window while open; VisualTreeHelper.GetOpenPopups lists the open ones.
     /// </summary>
-    [System.Windows.Markup.ContentProperty("Child")]
     public class Popup : FrameworkElement
     {
         internal static readonly List<Popup> Open = new List<Popup>();
