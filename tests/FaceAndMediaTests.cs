@@ -23,7 +23,8 @@ namespace UltrasoundFlashcards.Tests
         [Fact]
         public void AFaceNamingADataFileHandsThePlayerItsStreamUntilUnloaded()
         {
-            App app = Harness.Start(Harness.Library(Harness.Group("G", Harness.Set("S", Harness.Card("Clip", "back", media: "clip.mp4")))));
+            App app = Harness.Start(Harness.Library(Harness.Group("G", Harness.Set("S", Harness.Card("Clip", "back", media: "clip.mp4"),
+                Harness.Card("Missing", "back", media: "nothere.mp4"), Harness.Card("After", "back")))));
             Harness.WriteFile(Path.Combine(AppSettings.DirPracticeSessions, "clip.mp4"), "video bytes");
             PlayControl play = Harness.Study(app, "S");
             MediaPlayer player = ((Canvas)play.CardFaceCanvasContainer.Content).Children.OfType<MediaPlayer>().Single();
@@ -31,6 +32,12 @@ namespace UltrasoundFlashcards.Tests
             Stream stream = ((VideoPlayer.Page)player.Content).Stream;
             Assert.Equal(new[] { stream }, MediaPlayer.OpenStreams);
             Assert.Equal("video bytes", new StreamReader(stream).ReadToEnd());
+
+            // A missing data file fails only once its card is shown, in App's UnhandledException.
+            Input.Click(play.btnNext);
+            Assert.Equal("Missing", Harness.Shown(play));
+            Input.Click(play.btnNext);
+            Assert.Equal("After", Harness.Shown(play));
 
             Input.Click(play.BtnEndPlay);
             Assert.Empty(MediaPlayer.OpenStreams);

@@ -197,8 +197,8 @@ namespace System.Windows
     }
 
     /// <summary>
-    /// An element with size, margin, alignment, data and a name scope; Loaded and Unloaded are raised
-    /// when it enters and leaves the live tree.
+    /// An element with size, margin, alignment, data and a name scope; Unloaded is raised when it leaves
+    /// the live tree, and Loaded after it enters it, from the UI thread's queue, as the host does.
     /// </summary>
     public class FrameworkElement : UIElement
     {
@@ -214,6 +214,9 @@ namespace System.Windows
         public object DataContext { get; set; }
         public object Tag { get; set; }
 
+        // Counts the element's entries into the live tree, so that only the latest raises Loaded.
+        private int entries;
+
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
 
@@ -222,9 +225,20 @@ namespace System.Windows
             if (isLoaded == loaded)
                 return;
             base.SetLoaded(loaded);
-            var handler = loaded ? Loaded : Unloaded;
-            if (handler != null)
-                handler(this, new RoutedEventArgs());
+            if (!loaded)
+            {
+                if (Unloaded != null)
+                    Unloaded(this, new RoutedEventArgs());
+                return;
+            }
+            // The assignment that brought the element in finishes first; an element that has left the
+            // tree by the time its turn comes raises nothing.
+            int entry = ++entries;
+            Dispatcher.BeginInvoke(delegate
+            {
+                if (isLoaded && entry == entries && Loaded != null)
+                    Loaded(this, new RoutedEventArgs());
+            });
         }
 
         /// <summary>
