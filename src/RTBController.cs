@@ -33,6 +33,8 @@ namespace UltrasoundFlashcards {
 
         // Fired when the right mouse button is clicked over the rich text box.
         private void MouseRightButtonDown(object sender, MouseButtonEventArgs e) {
+            // Marking the right click handled keeps the host's own menu from opening beside this one.
+            e.Handled = true;
             RTBContextMenu dialog;
             dialog = new RTBContextMenu(_richTextBox);
             // The position is taken relative to the root visual because the dialog places its

@@ -96,9 +96,13 @@ namespace UltrasoundFlashcards.Tests
         public void TheTextMenuCutsCopiesAndPastesTheSelection()
         {
             App app = Harness.Start(Harness.Standard);
-            RichTextBox box = (RichTextBox)Storage.CardGroups[0].CardSets[0].Cards[0].FrontFace.GetCanvas().Children[0];
+            Canvas face = Storage.CardGroups[0].CardSets[0].Cards[0].FrontFace.GetCanvas();
+            RichTextBox box = (RichTextBox)face.Children[0];
+            bool behind = false;
+            face.MouseRightButtonDown += (sender, e) => behind = true;
             Input.Select(box, 0, 5);
             Popup menu = OpenMenu(box, new Point(30, 40));
+            Assert.False(behind);
             Assert.Equal(new Thickness(30, 40, 0, 0), ((FrameworkElement)((Grid)menu.Child).Children[1]).Margin);
             Plugin.Do(() => app.MainWindow.Width = 1024);
             Assert.Equal(1024, ((Grid)menu.Child).Width);
