@@ -28,14 +28,14 @@ namespace UltrasoundFlashcards
 
         /// <summary>
         /// Returns the byte size of the settings file under path plus every file in its
-        /// practice-session folder. The settings file is measured whether or not it exists; the
-        /// session folder is skipped when absent. For example, a 2 000-byte settings file and three
-        /// 1 000-byte sessions give 5 000.
+        /// practice-session folder (a backup's is "Files"). The settings file is measured whether or
+        /// not it exists; the session folder is skipped when absent. For example, a 2 000-byte
+        /// settings file and three 1 000-byte sessions give 5 000.
         /// </summary>
-        private static long DataSize(StorageSystem storage, string path)
+        private static long DataSize(StorageSystem storage, string path, string sessions = AppSettings.DirPracticeSessions)
         {
             var result = storage.GetFileSize(Path.Combine(path, AppSettings.Filename));
-            var dir = Path.Combine(path, AppSettings.DirPracticeSessions);
+            var dir = Path.Combine(path, sessions);
             if (storage.DirectoryExists(dir))
             {
                 foreach (var file in storage.GetFileNames(dir))
@@ -167,7 +167,7 @@ namespace UltrasoundFlashcards
                 {
                     string directory = Path.Combine("Backups", ((DateTime)point).Ticks.ToString());
                     string file = Path.Combine(directory, "Files");
-                    var toSave = DataSize(Storage.BackupStorage, directory);
+                    var toSave = DataSize(Storage.BackupStorage, directory, "Files");
                     // Restore asks for total space in the main store equal to the size of the
                     // chosen backup, since the backup replaces what is there.
                     if (Storage.MainStorage.RequestTotalSpace(toSave))
