@@ -82,7 +82,7 @@ namespace UltrasoundFlashcards {
 
         /// <summary>
         /// The card's place in the spaced schedule, as the study counters count it: a new card, one
-        /// missed today (last viewed and next due on the same day), one due for review, or a correct one
+        /// missed today (last viewed and next due both today), one due for review, or a correct one
         /// that is not due yet.
         /// </summary>
         public string SpacedStatus {
@@ -90,7 +90,7 @@ namespace UltrasoundFlashcards {
                 if (LastViewed == null || NextView == null) {
                     return "New card";
                 }
-                if (LastViewed.Value.Date == NextView.Value.Date) {
+                if (LastViewed.Value.Date == DateTime.Now.Date && NextView.Value.Date == DateTime.Now.Date) {
                     return "Missed today";
                 }
                 if (NextView.Value.Date <= DateTime.Now.Date) {

@@ -239,9 +239,10 @@ namespace UltrasoundFlashcards
                 progBarTimer.Stop();
             }
             // Leaving auto-advance rebuilds the list unshuffled, so cards graded during play drop
-            // out of the current filter.
+            // out of the current filter; the study goes on from the first card of the new list.
             ResetListOfIndecies();
             UpdateStatusDisplay();
+            NavigateToCard(0);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -336,7 +337,7 @@ namespace UltrasoundFlashcards
 
             listOfIndecies = new List<int>();
 
-            missed = cards.Where(x => x.LastViewed != null && x.NextView != null && x.LastViewed.Value.Date == x.NextView.Value.Date)
+            missed = cards.Where(x => x.LastViewed != null && x.NextView != null && x.LastViewed.Value.Date == DateTime.Now.Date && x.NextView.Value.Date == DateTime.Now.Date)
                 .Select(card => cards.IndexOf(card)).ToArray();
 
             if (shuffle)
@@ -373,10 +374,9 @@ namespace UltrasoundFlashcards
 
             DateTime today = DateTime.Now.Date;
 
-            // A card counts as missed today when LastViewed and NextView fall on the same date,
-            // which only a failed grade produces. Only the dates are compared, so a failure left
-            // over from an earlier day still matches.
-            missedToday = cards.Where(x => x.LastViewed != null && x.NextView != null && x.LastViewed.Value.Date == x.NextView.Value.Date)
+            // A card counts as missed today when LastViewed and NextView both fall on today, which
+            // only a failed grade produces; a failure left over from an earlier day is due for review.
+            missedToday = cards.Where(x => x.LastViewed != null && x.NextView != null && x.LastViewed.Value.Date == today && x.NextView.Value.Date == today)
                 .Select(card => cards.IndexOf(card)).ToArray();
             if (shuffle)
                 missedToday = RandomizeIndexList(missedToday);
@@ -551,7 +551,7 @@ namespace UltrasoundFlashcards
             if (advanceTimer != null)
             {
                 // Stopping and starting again picks up a new AdvanceDelay. It also rebuilds the
-                // deck as a side effect of HideAdvanceArc.
+                // deck, from its first card, as a side effect of HideAdvanceArc.
                 HideAdvanceArc();
                 ShowAdvanceArc();
             }
@@ -1039,7 +1039,7 @@ namespace UltrasoundFlashcards
         {
             int newCards = cards.Where(x => x.LastViewed == null && x.NextView == null).Count();
             DateTime today = DateTime.Now.Date;
-            int missedToday = cards.Where(x => x.LastViewed != null && x.NextView != null && x.LastViewed.Value.Date == x.NextView.Value.Date).Count();
+            int missedToday = cards.Where(x => x.LastViewed != null && x.NextView != null && x.LastViewed.Value.Date == today && x.NextView.Value.Date == today).Count();
             int review = cards.Where(x => x.LastViewed != null && x.LastViewed.Value.Date < today && x.NextView != null && x.NextView.Value.Date <= today).Count();
             // Correct counts cards viewed no later than today whose next view is still ahead; it
             // matches no card in the deck list, so those cards are counted but not studied.

@@ -106,6 +106,20 @@ namespace UltrasoundFlashcards.Tests
         }
 
         [Fact]
+        public void ACardFailedOnAnEarlierDayIsDueForReviewOnce()
+        {
+            string failed = DateTime.Now.Date.AddDays(-2).ToString("s");
+            App app = Harness.Start(Harness.Library(Harness.Group("G", Harness.Set("S",
+                Harness.Card("New A", "a"), Harness.Card("Old B", "b", "LastViewed=\"" + failed + "\" NextView=\"" + failed + "\"")))));
+            Input.Click(app.MainContent.SpacedModeCheckBox);
+            PlayControl play = Harness.Study(app, "S");
+            Assert.Equal("2", play.TxtCardCount.Text);
+            Assert.Equal("1 0 1 0", string.Join(" ", play.txtNew.Text, play.txtMissed.Text, play.txtReview.Text, play.txtCorrect.Text));
+            Input.Click(play.btnNext);
+            Assert.Equal("Due for review", play.txtCardStatus.Text);
+        }
+
+        [Fact]
         public void NavigationWrapsJumpsShufflesAndFlips()
         {
             App app = Harness.Start(Harness.Standard);
@@ -170,6 +184,21 @@ namespace UltrasoundFlashcards.Tests
             Assert.True(Harness.WaitFor(() => play.btnPlay.IsChecked == false));
             Assert.Equal(Visibility.Collapsed, play.ProgressBarClock.Visibility);
             Assert.Equal("One", Harness.Shown(play));
+        }
+
+        [Fact]
+        public void StoppingAutoAdvanceGradesTheCardShown()
+        {
+            App app = Harness.Start(Harness.Library(Harness.Group("G", Harness.Set("S", Harness.Card("One", "1"), Harness.Card("Two", "2"), Harness.Card("Three", "3")))));
+            Input.Click(app.MainContent.SpacedModeCheckBox);
+            PlayControl play = Harness.Study(app, "S");
+            Input.Click(play.btnPlay);
+            Input.Click(play.BtnFail);
+            Input.Click(play.btnPlay);
+            string shown = Harness.Shown(play);
+            Input.Click(play.BtnGood);
+            Card graded = Storage.CardGroups[0].CardSets[0].Cards.Single(card => card.Iteration == 2);
+            Assert.Equal(shown, Harness.Text((RichTextBox)graded.FrontFace.GetCanvas().Children[0]));
         }
 
         [Fact]
