@@ -75,7 +75,6 @@ namespace UltrasoundFlashcards
 
         private GotoCardDialog gotoDlg;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public PlayControl()
         {
             cards = new List<Card>();
@@ -94,7 +93,6 @@ namespace UltrasoundFlashcards
             TxtAdvanceDelay.Text = Settings.Instance.AdvanceDelay.ToString();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void InitializeComponent()
         {
             if (!this.initialized)
@@ -149,7 +147,6 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void StopTimers()
         {
             if (advanceTimer != null)
@@ -163,7 +160,6 @@ namespace UltrasoundFlashcards
                 progBarTimer = null;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleHotkey(object sender, KeyEventArgs e)
         {
             // Letters match the button names: F fail, O OK, G good, E excellent, C correct, M or W
@@ -212,7 +208,6 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ShowAdvanceArc()
         {
             ProgressBarClock.Visibility = System.Windows.Visibility.Visible;
@@ -226,7 +221,6 @@ namespace UltrasoundFlashcards
             progBarTimer.Start();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HideAdvanceArc()
         {
             ImgPlay.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/UltrasoundFlashcards;component/Resources/playarrow.ico", UriKind.RelativeOrAbsolute));
@@ -245,7 +239,6 @@ namespace UltrasoundFlashcards
             NavigateToCard(0);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void SetCardSets(List<CardSet> cardSets)
         {
             // The deck is flattened in set order; positions in this list are what listOfIndecies
@@ -267,7 +260,6 @@ namespace UltrasoundFlashcards
         }
 
         // reset our list of available cards, depending on mode
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ResetListOfIndecies()
         {
             if (Settings.Instance.PlayMode)
@@ -276,7 +268,6 @@ namespace UltrasoundFlashcards
                 ResetSpacedListOfIndicies(false);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void btnShuffle_Click(object sender, RoutedEventArgs e)
         {
             if (Settings.Instance.PlayMode)
@@ -287,7 +278,6 @@ namespace UltrasoundFlashcards
             NavigateToCard(0);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ResetNormalListOfIndicies(bool shuffle)
         {
             int[] newCards;
@@ -330,7 +320,6 @@ namespace UltrasoundFlashcards
         }
 
         // Build the list of cards missed today
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ResetMissedListOfIndicies(bool shuffle)
         {
             int[] missed;
@@ -346,7 +335,6 @@ namespace UltrasoundFlashcards
         }
 
         // Build the list of indecies to draw from when in spaced view
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ResetSpacedListOfIndicies(bool shuffle)
         {
             int[] newCards;
@@ -389,14 +377,12 @@ namespace UltrasoundFlashcards
             listOfIndecies.AddRange(RandomizeIndexList(review));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RemoveFromListByIndex(int index)
         {
             listOfIndecies.RemoveAt(index);
         }
 
         // Refresh the counters for the current mode
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UpdateStatusDisplay()
         {
             if (Settings.Instance.PlayMode)
@@ -406,7 +392,6 @@ namespace UltrasoundFlashcards
         }
 
         // Basic shuffle routine
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int[] RandomizeIndexList(int[] lst)
         {
             Random rnd;
@@ -438,22 +423,18 @@ namespace UltrasoundFlashcards
 
         public Canvas CardFaceCanvas
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return GetValue(CardFaceCanvasProperty) as Canvas; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { SetValue(CardFaceCanvasProperty, value); }
         }
 
         public static readonly DependencyProperty CardFaceCanvasProperty =
             DependencyProperty.Register("CardFaceCanvas", typeof(Canvas), typeof(PlayControl), new PropertyMetadata(null, OnCardFaceCanvasChanged));
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void OnCardFaceCanvasChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
         }
 
         // Main routine that loads a card. Called when we navigate into a new card
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void NavigateToCard(int index)
         {
             // Every newly shown card starts on its first face; ShowFrontCard decides whether that
@@ -511,7 +492,6 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ShowCard()
         {
             Canvas cardCanvas;
@@ -532,7 +512,6 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void LoadCardContents(Canvas inCanvas)
         {
             this.CardFaceCanvasContainer.Content = inCanvas;
@@ -545,7 +524,6 @@ namespace UltrasoundFlashcards
         }
 
         // Restart autoadvance when the settings change
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (advanceTimer != null)
@@ -558,7 +536,6 @@ namespace UltrasoundFlashcards
         }
 
         // When the interval expires, flip the card, then ask or move on
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void advanceTimer_Tick(object sender, EventArgs e)
         {
             if (currentIndex == -1)
@@ -597,7 +574,6 @@ namespace UltrasoundFlashcards
                 NavigateToCard(currentIndex + 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void answerDlg_Closed(object sender, EventArgs e)
         {
             // The timers restart before the grade is applied, so the grade handlers find
@@ -629,13 +605,11 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void progBarTimer_Tick(object sender, System.EventArgs e)
         {
             ProgressBarClock.Value += 1.0;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void FlipButton_Click(object sender, RoutedEventArgs e)
         {
             if (currentIndex == -1)
@@ -643,7 +617,6 @@ namespace UltrasoundFlashcards
             StoryboardFlipToMiddle.Begin();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
             if (currentIndex == -1)
@@ -651,7 +624,6 @@ namespace UltrasoundFlashcards
             NavigateToCard(currentIndex + 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void btnPrev_Click(object sender, RoutedEventArgs e)
         {
             if (currentIndex == -1)
@@ -659,7 +631,6 @@ namespace UltrasoundFlashcards
             NavigateToCard(currentIndex - 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
             if (Enumerable.Count(listOfIndecies) == 0 || currentIndex == -1)
@@ -674,7 +645,6 @@ namespace UltrasoundFlashcards
         }
 
         // Event handlers
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnResetToNew_Click(object sender, RoutedEventArgs e)
         {
             if (Settings.Instance.PlayMode)
@@ -684,7 +654,6 @@ namespace UltrasoundFlashcards
         }
 
         // ResetAllCardsToNew (for spaced review mode)
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ResetAllToNew()
         {
             foreach (Card card in cards)
@@ -703,7 +672,6 @@ namespace UltrasoundFlashcards
         }
 
         // ResetAllCardsToNormal (for normal mode)
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ResetAllToNormal()
         {
             foreach (Card card in cards)
@@ -715,7 +683,6 @@ namespace UltrasoundFlashcards
             NavigateToCard(0);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StoryboardFlipToMiddle_Completed(object sender, EventArgs e)
         {
             // The halfway point is edge-on; turning the face 180 degrees keeps the new face from
@@ -728,7 +695,6 @@ namespace UltrasoundFlashcards
             StoryboardFlipFromMiddle.Begin();   // Flip back over.
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void TxtAdvanceDelay_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
@@ -741,7 +707,6 @@ namespace UltrasoundFlashcards
 
         // Leaving the box, as Enter does, sets the delay to the whole seconds typed; other text is put
         // back to the delay in force.
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void TxtAdvanceDelay_LostFocus(object sender, RoutedEventArgs e)
         {
             int delay;
@@ -753,14 +718,12 @@ namespace UltrasoundFlashcards
             TxtAdvanceDelay.Text = Settings.Instance.AdvanceDelay.ToString();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StoryboardFlipFromMiddle_Completed(object sender, EventArgs e)
         {
             CardFaceProjection.RotationY = 0;           // Set it normal
             PlaneProjectionBorder.RotationY = 0;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnCorrect_Click(object sender, RoutedEventArgs e)
         {
             // Correct and Incorrect apply only in normal mode; Fail, OK, Good and Excellent apply
@@ -822,7 +785,6 @@ namespace UltrasoundFlashcards
                 NavigateToCard(currentIndex + 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnIncorrect_Click(object sender, RoutedEventArgs e)
         {
             if (!Settings.Instance.PlayMode)
@@ -874,7 +836,6 @@ namespace UltrasoundFlashcards
                 NavigateToCard(currentIndex + 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void cbPlaySelection_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ResetListOfIndecies();
@@ -883,7 +844,6 @@ namespace UltrasoundFlashcards
             FlipButton.Focus();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnFail_Click(object sender, RoutedEventArgs e)
         {
             if (Settings.Instance.PlayMode)
@@ -909,7 +869,6 @@ namespace UltrasoundFlashcards
                 NavigateToCard(currentIndex + 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnOK_Click(object sender, RoutedEventArgs e)
         {
             if (Settings.Instance.PlayMode)
@@ -933,7 +892,6 @@ namespace UltrasoundFlashcards
                 NavigateToCard(currentIndex + 1);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnGood_Click(object sender, RoutedEventArgs e)
         {
             if (Settings.Instance.PlayMode)
@@ -979,7 +937,6 @@ namespace UltrasoundFlashcards
                 NavigateToCard(currentIndex);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnExcellent_Click(object sender, RoutedEventArgs e)
         {
             if (Settings.Instance.PlayMode)
@@ -1021,7 +978,6 @@ namespace UltrasoundFlashcards
         }
 
         // Counters for normal mode
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SetStatusLabels()
         {
             newCount = cards.Where(x => x.Status == "New").Count();
@@ -1034,7 +990,6 @@ namespace UltrasoundFlashcards
         }
 
         // Counters for spaced review mode
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ShowDayStats()
         {
             int newCards = cards.Where(x => x.LastViewed == null && x.NextView == null).Count();
@@ -1054,7 +1009,6 @@ namespace UltrasoundFlashcards
             this.ReviewMissedCheckBox.IsEnabled = missedToday > 0;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void IncrementIteration(Card card, int newStatus)
         {
             switch (newStatus)
@@ -1107,7 +1061,6 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private double UpdateEF(double oldEF, int rating)
         {
             // SM-2 style ease update: rating 4 leaves EF unchanged (0.1 - 1*(0.08+0.02) = 0),
@@ -1120,7 +1073,6 @@ namespace UltrasoundFlashcards
 
             return val;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int UpdateIV(double oldEF, int iv)
         {
             // Rounds any fractional product up. Example: EF 2.36 with an interval of 5 gives 11.8,
@@ -1133,11 +1085,9 @@ namespace UltrasoundFlashcards
 
         private bool IsReviewMissedCards
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return ReviewMissedCheckBox.IsChecked.GetValueOrDefault(); }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ReviewMissedCheckBox_Click(object sender, RoutedEventArgs e)
         {
             ResetListOfIndecies();
@@ -1149,7 +1099,6 @@ namespace UltrasoundFlashcards
         // Global toggle for which face to show first
         private bool IsFrontFirst
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return !BacksFirstCheckBox.IsChecked.GetValueOrDefault(); }
         }
 
@@ -1158,16 +1107,13 @@ namespace UltrasoundFlashcards
 
         private bool BackToFront
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return backToFront; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { backToFront = value; }
         }
 
         // The first face shows while backToFront is set, the other face after a flip.
         private bool ShowFrontCard
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 // The first face follows the BacksFirst setting while BackToFront is true; each
@@ -1179,7 +1125,6 @@ namespace UltrasoundFlashcards
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BacksFirstCheckBox_Click(object sender, RoutedEventArgs e)
         {
             // Toggling both this flag and the face-order checkbox cancels out in ShowFrontCard, so
@@ -1188,7 +1133,6 @@ namespace UltrasoundFlashcards
             FlipButton_Click(null, null);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void GotoCardButton_Click(object sender, RoutedEventArgs e)
         {
             // gotoDlg, created with the control, is reused for every open.
@@ -1196,7 +1140,6 @@ namespace UltrasoundFlashcards
             gotoDlg.Show();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void gotoDlg_Closed(object sender, EventArgs e)
         {
             int cardNo;
