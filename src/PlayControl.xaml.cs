@@ -441,7 +441,7 @@ namespace UltrasoundFlashcards
             // is the front or the back.
             BackToFront = true;
 
-            if (Enumerable.Count(listOfIndecies) == 0)
+            if (listOfIndecies.Count == 0)
             {
                 TxtCardIndex.Text = "no more cards";
                 TxtCardCount.Text = "0";
@@ -465,14 +465,14 @@ namespace UltrasoundFlashcards
             // Out-of-range indexes wrap around: -1 goes to the last card and Count goes to the
             // first, which gives Prev and Next their circular behavior.
             if (index < 0)
-                index = Enumerable.Count(listOfIndecies) - 1;
-            if (index >= Enumerable.Count(listOfIndecies))
+                index = listOfIndecies.Count - 1;
+            if (index >= listOfIndecies.Count)
                 index = 0;
 
             currentIndex = index;
             ShowCard();
             TxtCardIndex.Text = (currentIndex + 1).ToString();
-            TxtCardCount.Text = Enumerable.Count(listOfIndecies).ToString();
+            TxtCardCount.Text = listOfIndecies.Count.ToString();
             if (Settings.Instance.PlayMode)
             {
                 string status = cards[listOfIndecies[currentIndex]].Status;
@@ -564,7 +564,7 @@ namespace UltrasoundFlashcards
             }
 
             // Auto-advance without prompting stops after the last card and goes back to the first.
-            if (currentIndex >= Enumerable.Count(listOfIndecies) - 1)
+            if (currentIndex >= listOfIndecies.Count - 1)
             {
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -633,7 +633,7 @@ namespace UltrasoundFlashcards
 
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
-            if (Enumerable.Count(listOfIndecies) == 0 || currentIndex == -1)
+            if (listOfIndecies.Count == 0 || currentIndex == -1)
             {
                 btnPlay.IsChecked = false;
                 return;
@@ -775,7 +775,7 @@ namespace UltrasoundFlashcards
             // NavigateToCard. With auto-advance, reaching the end stops play instead.
             if (advanceTimer == null)
                 NavigateToCard(currentIndex + 1);
-            else if (currentIndex >= Enumerable.Count(listOfIndecies) - 1)    // If we're last and advancing, kill it.
+            else if (currentIndex >= listOfIndecies.Count - 1)    // If we're last and advancing, kill it.
             {
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -826,7 +826,7 @@ namespace UltrasoundFlashcards
 
             if (advanceTimer == null)
                 NavigateToCard(currentIndex + 1);
-            else if (currentIndex >= Enumerable.Count(listOfIndecies) - 1)
+            else if (currentIndex >= listOfIndecies.Count - 1)
             {
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -859,7 +859,7 @@ namespace UltrasoundFlashcards
 
             if (advanceTimer == null)
                 NavigateToCard(currentIndex + 1);
-            else if (currentIndex >= Enumerable.Count(listOfIndecies) - 1)
+            else if (currentIndex >= listOfIndecies.Count - 1)
             {   // no more cards (done)
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -882,7 +882,7 @@ namespace UltrasoundFlashcards
 
             if (advanceTimer == null)
                 NavigateToCard(currentIndex + 1);
-            else if (currentIndex >= Enumerable.Count(listOfIndecies) - 1)
+            else if (currentIndex >= listOfIndecies.Count - 1)
             {   // no more cards (done)
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -927,7 +927,7 @@ namespace UltrasoundFlashcards
 
             if (advanceTimer == null)
                 NavigateToCard(currentIndex);       // no advance, the next card moved up
-            else if (currentIndex > Enumerable.Count(listOfIndecies) - 1)
+            else if (currentIndex > listOfIndecies.Count - 1)
             {
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -967,7 +967,7 @@ namespace UltrasoundFlashcards
 
             if (advanceTimer == null)
                 NavigateToCard(currentIndex);       // no advance, the next card moved up
-            else if (currentIndex > Enumerable.Count(listOfIndecies) - 1)
+            else if (currentIndex > listOfIndecies.Count - 1)
             {
                 HideAdvanceArc();
                 btnPlay.IsChecked = false;
@@ -1153,7 +1153,7 @@ namespace UltrasoundFlashcards
 
                     // The number typed is 1-based; anything outside the current list is ignored
                     // silently.
-                    if (gotoIndex >= 0 && gotoIndex < Enumerable.Count(listOfIndecies))
+                    if (gotoIndex >= 0 && gotoIndex < listOfIndecies.Count)
                     {
                         NavigateToCard(gotoIndex);
                     }
