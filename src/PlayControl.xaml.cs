@@ -1009,9 +1009,9 @@ namespace UltrasoundFlashcards
             this.ReviewMissedCheckBox.IsEnabled = missedToday > 0;
         }
 
-        private void IncrementIteration(Card card, int newStatus)
+        private void IncrementIteration(Card card, int rating)
         {
-            switch (newStatus)
+            switch (rating)
             {
                 // Ratings 0 to 3 restart the schedule. NextView and LastViewed both set to today
                 // is exactly the "missed today" test used by the list builders and ShowDayStats.
@@ -1019,7 +1019,7 @@ namespace UltrasoundFlashcards
                 case 1:
                 case 2:
                 case 3:
-                    card.EF = UpdateEF(card.EF, newStatus);
+                    card.EF = UpdateEF(card.EF, rating);
                     card.Iteration = 1;
                     card.IV = 1;
                     card.NextView = DateTime.Now.Date;
@@ -1030,7 +1030,7 @@ namespace UltrasoundFlashcards
                 case 5:             // Excellent
                     // Good and Excellent update EF with their own grade: Good leaves it as it is,
                     // Excellent raises it.
-                    card.EF = UpdateEF(card.EF, newStatus);
+                    card.EF = UpdateEF(card.EF, rating);
                     switch (card.Iteration)
                     {
                         case 1:
