@@ -22,15 +22,15 @@ namespace UltrasoundFlashcards
         {
         }
 
-        void TitleBar_Closing(object b, EventArgs c)
+        void TitleBar_Closing(object sender, EventArgs e)
         {
         }
 
-        void TitleBar_Closed(object b, EventArgs c)
+        void TitleBar_Closed(object sender, EventArgs e)
         {
         }
 
-        void TitleBar_Minimized(object b, EventArgs c)
+        void TitleBar_Minimized(object sender, EventArgs e)
         {
         }
 
