@@ -184,7 +184,7 @@ namespace UltrasoundFlashcards
                         // The point is handed to the worker as its argument, and
                         // restoreWorker_DoWork rebuilds the folder path from it on the background
                         // thread.
-                        restoreWorker.RunWorkerAsync((DateTime?)point);
+                        restoreWorker.RunWorkerAsync(point);
                         result = true;
                     }
                 }
@@ -266,7 +266,7 @@ namespace UltrasoundFlashcards
                     deleteWorker.DoWork += new DoWorkEventHandler(deleteWorker_DoWork);
                     deleteWorker.ProgressChanged += new ProgressChangedEventHandler(deleteWorker_ProgressChanged);
                     deleteWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(deleteWorker_RunWorkerCompleted);
-                    deleteWorker.RunWorkerAsync((DateTime?)point);
+                    deleteWorker.RunWorkerAsync(point);
                     result = true;
                 }
             }
